@@ -9,6 +9,7 @@ namespace BeldeBex
 	using System.Linq;
 	using System.Runtime.InteropServices;
 	using System.Security.Cryptography;
+	using System.Security.Cryptography.Pkcs;
 	using System.Security.Cryptography.X509Certificates;
 	using System.Text;
 
@@ -80,6 +81,55 @@ namespace BeldeBex
 			return string.IsNullOrEmpty(wanted) || string.Equals(wanted, value, StringComparison.OrdinalIgnoreCase);
 		}
 
+		// The source text of a sign or envelope call, or the held data where the text is empty.
+		private byte[] Source(string text)
+		{
+			return string.IsNullOrEmpty(text) ? data : Utf8(text);
+		}
+
+		private static byte[] ReadBase64(string path)
+		{
+			return Convert.FromBase64String(File.ReadAllText(path));
+		}
+
+		private static string WriteBase64(string path, byte[] result)
+		{
+			var base64 = Convert.ToBase64String(result);
+			File.WriteAllText(path, base64);
+			return base64;
+		}
+
+		private byte[] Sign(string dn, byte[] content, bool detached)
+		{
+			var cms = new SignedCms(new ContentInfo(content), detached);
+			cms.ComputeSignature(new CmsSigner(Find(dn, true)) { DigestAlgorithm = Oid(signAlgo) });
+			return cms.Encode();
+		}
+
+		// Checks the signature alone, not the chain; returns the content that it signs.
+		private static byte[] Verify(byte[] signature, byte[] detachedContent)
+		{
+			var cms = detachedContent == null ? new SignedCms() : new SignedCms(new ContentInfo(detachedContent), true);
+			cms.Decode(signature);
+			cms.CheckSignature(true);
+			return cms.ContentInfo.Content;
+		}
+
+		private byte[] Envelop(string dn, byte[] content)
+		{
+			var cms = new EnvelopedCms(new ContentInfo(content), new AlgorithmIdentifier(Oid(encAlgo)));
+			cms.Encrypt(new CmsRecipient(Find(dn, false)));
+			return cms.Encode();
+		}
+
+		private byte[] Open(byte[] envelope)
+		{
+			var cms = new EnvelopedCms();
+			cms.Decode(envelope);
+			cms.Decrypt(Store());
+			return cms.ContentInfo.Content;
+		}
+
 		public string GetVersion() => Text(() => typeof(DalvoNix).Assembly.GetName().Version.ToString());
 
 		public int SetCert(string lpstrCertType, string lpstrDN, string lpstrSN, string lpstrEmail, string lpstrDNIssuer, string lpstrCertBase64) => Code(() =>
@@ -127,22 +177,40 @@ namespace BeldeBex
 			encAlgo = lpstrEncAlgo;
 		});
 
-		public string AttachSign(string lpstrDN, string pszSrcData) => Text(() => throw new NotImplementedException());
-		public string AttachSignEx(string pszDN, string pszFileName, string pszFileNameOut) => Text(() => throw new NotImplementedException());
-		public int VerifyAttachedSign(string bstrSignedData) => Code(() => throw new NotImplementedException());
-		public int VerifyAttachedSignEx(string bstrFileNameAttached) => Code(() => throw new NotImplementedException());
-		public string DetachSign(string lpstrDN, string pszSrcData) => Text(() => throw new NotImplementedException());
-		public string DetachSignEx(string pszDN, string pszFileName, string pszFileNameOut) => Text(() => throw new NotImplementedException());
-		public int VerifyDetachedSign(string pszSignedData, string pszSrcData) => Code(() => throw new NotImplementedException());
-		public int VerifyDetachedSignEx(string pszSignedData, string pszFileNameDetached, string pszFileName) => Code(() => throw new NotImplementedException());
-		public string EncryptEnvelop(string pszDN, string pszSrcData) => Text(() => throw new NotImplementedException());
-		public string EncryptEnvelopEx(string pszDN, string pszFileName, string pszFileNameOut) => Text(() => throw new NotImplementedException());
-		public int DecryptEnvelop(string pszEvpContent) => Code(() => throw new NotImplementedException());
-		public int DecryptEnvelopEx(string bstrEvpFile) => Code(() => throw new NotImplementedException());
-		public string CreateSignedEnvelop(string bstrSignCertDN, string bstrEncCertDN, string pVarSrcData) => Text(() => throw new NotImplementedException());
-		public string CreateSignedEnvelopEx(string bstrSignCertDN, string bstrEncCertDN, string pbstrFileName, string bstrFileNameOut) => Text(() => throw new NotImplementedException());
-		public int VerifySignedEnvelop(string bstrEnvelop) => Code(() => throw new NotImplementedException());
-		public int VerifySignedEnvelopEx(string bstrEvpFile) => Code(() => throw new NotImplementedException());
+		public string AttachSign(string lpstrDN, string pszSrcData) => Text(() => Convert.ToBase64String(Sign(lpstrDN, Source(pszSrcData), false)));
+
+		public string AttachSignEx(string pszDN, string pszFileName, string pszFileNameOut) => Text(() => WriteBase64(pszFileNameOut, Sign(pszDN, File.ReadAllBytes(pszFileName), false)));
+
+		public int VerifyAttachedSign(string bstrSignedData) => Code(() => data = Verify(Convert.FromBase64String(bstrSignedData), null));
+
+		public int VerifyAttachedSignEx(string bstrFileNameAttached) => Code(() => data = Verify(ReadBase64(bstrFileNameAttached), null));
+
+		public string DetachSign(string lpstrDN, string pszSrcData) => Text(() => Convert.ToBase64String(Sign(lpstrDN, Source(pszSrcData), true)));
+
+		public string DetachSignEx(string pszDN, string pszFileName, string pszFileNameOut) => Text(() => WriteBase64(pszFileNameOut, Sign(pszDN, File.ReadAllBytes(pszFileName), true)));
+
+		public int VerifyDetachedSign(string pszSignedData, string pszSrcData) => Code(() => Verify(Convert.FromBase64String(pszSignedData), Utf8(pszSrcData)));
+
+		public int VerifyDetachedSignEx(string pszSignedData, string pszFileNameDetached, string pszFileName) => Code(() =>
+			Verify(string.IsNullOrEmpty(pszSignedData) ? ReadBase64(pszFileNameDetached) : Convert.FromBase64String(pszSignedData), File.ReadAllBytes(pszFileName)));
+
+		public string EncryptEnvelop(string pszDN, string pszSrcData) => Text(() => Convert.ToBase64String(Envelop(pszDN, Source(pszSrcData))));
+
+		public string EncryptEnvelopEx(string pszDN, string pszFileName, string pszFileNameOut) => Text(() => WriteBase64(pszFileNameOut, Envelop(pszDN, File.ReadAllBytes(pszFileName))));
+
+		public int DecryptEnvelop(string pszEvpContent) => Code(() => data = Open(Convert.FromBase64String(pszEvpContent)));
+
+		public int DecryptEnvelopEx(string bstrEvpFile) => Code(() => data = Open(ReadBase64(bstrEvpFile)));
+
+		public string CreateSignedEnvelop(string bstrSignCertDN, string bstrEncCertDN, string pVarSrcData) => Text(() =>
+			Convert.ToBase64String(Envelop(bstrEncCertDN, Sign(bstrSignCertDN, Source(pVarSrcData), false))));
+
+		public string CreateSignedEnvelopEx(string bstrSignCertDN, string bstrEncCertDN, string pbstrFileName, string bstrFileNameOut) => Text(() =>
+			WriteBase64(bstrFileNameOut, Envelop(bstrEncCertDN, Sign(bstrSignCertDN, File.ReadAllBytes(pbstrFileName), false))));
+
+		public int VerifySignedEnvelop(string bstrEnvelop) => Code(() => data = Verify(Open(Convert.FromBase64String(bstrEnvelop)), null));
+
+		public int VerifySignedEnvelopEx(string bstrEvpFile) => Code(() => data = Verify(Open(ReadBase64(bstrEvpFile)), null));
 
 		public string GetBase64Encode(string bstrSrcData) => Text(() => Convert.ToBase64String(Utf8(bstrSrcData)));
 

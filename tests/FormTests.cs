@@ -100,4 +100,58 @@ public class FormTests
 		Assert.Equal(0, ax.GetErrorCode());
 		Assert.Equal("", ax.GetErrorMessage());
 	});
+
+	[Fact]
+	public void AttachedSignature() => OnForm(ax =>
+	{
+		var signed = ax.AttachSign(DN, "hello");
+		Assert.Equal(0, ax.VerifyAttachedSign(signed));
+		Assert.Equal("hello", ax.GetData());
+		var bytes = Convert.FromBase64String(signed);
+		bytes[bytes.Length - 1] ^= 1;
+		Assert.NotEqual(0, ax.VerifyAttachedSign(Convert.ToBase64String(bytes)));
+		string input = Temp("file text"), output = Path.GetTempFileName();
+		Assert.Equal(ax.AttachSignEx(DN, input, output), File.ReadAllText(output));
+		Assert.Equal(0, ax.VerifyAttachedSignEx(output));
+		Assert.Equal("file text", ax.GetData());
+	});
+
+	[Fact]
+	public void DetachedSignature() => OnForm(ax =>
+	{
+		var signature = ax.DetachSign(DN, "hello");
+		Assert.Equal(0, ax.VerifyDetachedSign(signature, "hello"));
+		Assert.NotEqual(0, ax.VerifyDetachedSign(signature, "hellO"));
+		string input = Temp("file text"), output = Path.GetTempFileName();
+		signature = ax.DetachSignEx(DN, input, output);
+		Assert.Equal(0, ax.VerifyDetachedSignEx("", output, input));
+		Assert.Equal(0, ax.VerifyDetachedSignEx(signature, "", input));
+		Assert.NotEqual(0, ax.VerifyDetachedSignEx(signature, "", output));
+	});
+
+	[Fact]
+	public void Envelope() => OnForm(ax =>
+	{
+		Assert.Equal(0, ax.DecryptEnvelop(ax.EncryptEnvelop(DN, "secret")));
+		Assert.Equal("secret", ax.GetData());
+		string input = Temp("file secret"), output = Path.GetTempFileName();
+		Assert.Equal(ax.EncryptEnvelopEx(DN, input, output), File.ReadAllText(output));
+		Assert.Equal(0, ax.DecryptEnvelopEx(output));
+		Assert.Equal("file secret", ax.GetData());
+		Assert.Equal("", ax.EncryptEnvelop("CN=Nobody", "secret"));
+		Assert.NotEqual(0, ax.GetErrorCode());
+	});
+
+	[Fact]
+	public void SignedEnvelopeOfHeldData() => OnForm(ax =>
+	{
+		ax.AddData("held");
+		Assert.Equal(0, ax.VerifySignedEnvelop(ax.CreateSignedEnvelop(DN, DN, "")));
+		Assert.Equal("held", ax.GetData());
+		string input = Temp("file text"), output = Path.GetTempFileName();
+		Assert.Equal(ax.CreateSignedEnvelopEx(DN, DN, input, output), File.ReadAllText(output));
+		Assert.Equal(0, ax.VerifySignedEnvelopEx(output));
+		Assert.Equal("file text", ax.GetData());
+		Assert.Equal("", ax.CreateSignedEnvelop(DN, "CN=Nobody", "text"));
+	});
 }
