@@ -11,6 +11,7 @@ public class FormTests
 {
 	const string DN = "E=test@security.test, CN=Security Test";
 
+	// Disposing the form at the end destroys the handle, which detaches the sink.
 	static void OnForm(Action<AxDalvoNix> job)
 	{
 		using (var form = new Form())
@@ -30,15 +31,8 @@ public class FormTests
 	}
 
 	[Fact]
-	public void ShownFormCreatesAndAttachesTheControl()
-	{
-		var form = new Form();
-		var ax = new AxDalvoNix();
-		form.Controls.Add(ax);
-		form.Show();
-		Assert.Equal(typeof(BeldeBex.DalvoNix).Assembly.GetName().Version.ToString(), ax.GetVersion());
-		form.Dispose();
-	}
+	public void ShownFormCreatesAndAttachesTheControl() => OnForm(ax =>
+		Assert.Equal(typeof(BeldeBex.DalvoNix).Assembly.GetName().Version.ToString(), ax.GetVersion()));
 
 	[Fact]
 	public void Certificates() => OnForm(ax =>
