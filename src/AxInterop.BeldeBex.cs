@@ -301,7 +301,7 @@ namespace AxBeldeBex
 				// control would keep a reference to the multicaster.
 				cookie = new AxHost.ConnectionPointCookie(ocx, eventMulticaster, typeof(BeldeBex._DDalvoNixEvents));
 			} 
-			catch ( Exception e)
+			catch (Exception)
 			{
 			}
 		}
@@ -316,7 +316,7 @@ namespace AxBeldeBex
 			{
 				cookie.Disconnect();
 			} 
-			catch ( Exception e)
+			catch (Exception)
 			{
 			}
 		}
@@ -331,7 +331,7 @@ namespace AxBeldeBex
 			{
 				this.ocx = (BeldeBex._DDalvoNix) this.GetOcx();
 			} 
-			catch (Exception e)
+			catch (Exception)
 			{
 			}
 		}
