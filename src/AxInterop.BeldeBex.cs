@@ -346,7 +346,7 @@ namespace AxBeldeBex
 	/// ClassInterfaceType.None exposes only the implemented event interface to COM, which the
 	/// connection point needs to find.
 	/// </summary>
-	[System.Runtime.InteropServices.ClassInterface(ClassInterfaceType.None)]
+	[ClassInterface(ClassInterfaceType.None)]
 	public class AxDalvoNixEventMulticaster : BeldeBex._DDalvoNixEvents
 	{
 		/// <summary>
